@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Camera navigation modes: first person or third person.
+/// </summary>
+public enum NavigationMode {
+    FirstPerson,
+    ThirdPerson
+}
