@@ -151,17 +151,16 @@ public class DownloadObbTelletia : MonoBehaviour
                     while (!www.isDone)
                     {
                         // Overall progress is the completed share plus the current file's
-                        // progress. Each file adds 1/n, so with 4 files the third starts at 0.5.
-                        uiLoading.LoadingPercent = progress + www.progress;
+                        // share. Each file adds 1/n, so with 4 files the third starts at 0.5.
+                        uiLoading.LoadingPercent = progress + www.progress / fileList.Length;
                         yield return new WaitForFixedUpdate();
                     }
-                    // On an error the loop stops, but the next scene still loads below while the
-                    // error window is shown.
+                    // On an error the window whose OK quits is shown and the next scene is not loaded.
                     progress += 1.0f/fileList.Length;
                     if (!string.IsNullOrEmpty(www.error)) {
                         Debug.Log("wwww error " + www.error);
                         MyGuiWindowManager.instance.createMessageWindow(110, msgWindowSize, "Error","Download process error\n" + www.error, MyGuiWindowManager.WindowType.okBtn);
-                        break;
+                        yield break;
                     }
                 }
                 uiLoading.loadingBarType = LoadingGui.LoadingGuiType.UndeterminedNative;
