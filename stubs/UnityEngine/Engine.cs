@@ -74,16 +74,17 @@ namespace UnityEngine
             {
                 Call(b, "OnGUI");
             }
+            string drawn = gui.ToString();
             if (clicked)
             {
                 // What was drawn before the click is out of date: the next frame shows what follows.
                 clicked = false;
                 lastGui = "";
             }
-            else if (gui.ToString() != lastGui && !ended)
+            else if (drawn != lastGui && !ended)
             {
-                lastGui = gui.ToString();
-                Console.Write(lastGui);
+                lastGui = drawn;
+                Console.Write(drawn);
             }
         }
 
@@ -126,17 +127,18 @@ namespace UnityEngine
 
         internal void Step()
         {
+            bool running;
             try
             {
-                if (!body.MoveNext())
-                {
-                    Engine.routines.Remove(this);
-                    return;
-                }
+                running = body.MoveNext();
             }
             catch (Exception e)
             {
                 Engine.Print(e);
+                running = false;
+            }
+            if (!running)
+            {
                 Engine.routines.Remove(this);
                 return;
             }
