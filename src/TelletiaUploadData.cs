@@ -37,6 +37,7 @@ public class TelletiaUploadData : MonoBehaviour {
         yield return wwwJpeg;
         if (!string.IsNullOrEmpty(wwwJpeg.error)) {
             Debug.Log("Error " + wwwJpeg.error.ToString());
+            MyGuiWindowManager.instance.createMessageWindow(300, windowSize, "ERREUR", "UNE ERREUR S'EST PRODUITE\n" + wwwJpeg.error, MyGuiWindowManager.WindowType.okBtn);
             yield break;
         }
         WWWForm form = new WWWForm();
