@@ -36,7 +36,7 @@ public class TelletiaUploadData : MonoBehaviour {
         WWW wwwJpeg = new WWW(path);
         yield return wwwJpeg;
         if (!string.IsNullOrEmpty(wwwJpeg.error)) {
-            Debug.Log("Error " + wwwJpeg.error.ToString());
+            Debug.Log("Error " + wwwJpeg.error);
             MyGuiWindowManager.instance.createMessageWindow(300, windowSize, "ERREUR", "UNE ERREUR S'EST PRODUITE\n" + wwwJpeg.error, MyGuiWindowManager.WindowType.okBtn);
             yield break;
         }
@@ -60,7 +60,7 @@ public class TelletiaUploadData : MonoBehaviour {
         if (!string.IsNullOrEmpty(www.error)) {
             MyGuiWindowManager.instance.removeAllWindow();
             MyGuiWindowManager.instance.createMessageWindow(300, windowSize,
-                                                            "ERREUR", "UNE ERREUR S'EST PRODUITE\n" + www.error.ToString(), 
+                                                            "ERREUR", "UNE ERREUR S'EST PRODUITE\n" + www.error, 
                                                             MyGuiWindowManager.WindowType.okBtn);
             Debug.Log(www.error);
         } else if (!www.text.StartsWith("OK")) {
